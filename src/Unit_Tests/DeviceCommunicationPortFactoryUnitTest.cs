@@ -1,0 +1,130 @@
+using System;
+using System.Net.Sockets;
+using Talvedex.Device.CommunicationLayer.Enums;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Talvedex.Device.CommunicationLayer.Unit_Tests
+{
+    [TestClass]
+    public class DeviceCommunicationPortFactoryUnitTest
+    {
+        private DeviceCommunicationPortManager _deviceCommunicationPortManager;
+        /// <summary>
+        /// The network tests need a controller reachable at this address on UDP port 30313.
+        /// </summary>
+        private const string IPAddress = "192.168.8.114";
+
+        #region Additional test attributes
+
+        // Use ClassInitialize to run code before running the first test in the class
+        [ClassInitialize]
+        public static void ClassInitialize(TestContext testContext)
+        {
+        }
+
+        // Use ClassCleanup to run code after all tests in a class have run
+        [ClassCleanup]
+        public static void ClassCleanup()
+        {
+        }
+
+        // Use TestInitialize to run code before running each test
+        [TestInitialize]
+        public void TestInitialize()
+        {
+            _deviceCommunicationPortManager =
+                new DeviceCommunicationPortManager();
+        }
+        #endregion
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void CreateUDPEthernetDeviceCommunicationPort()
+        {
+            Assert.AreEqual(
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
+                    GetDeviceCommunicationPort().GetType(), typeof(EthernetDeviceCommunicationPort));
+        }
+
+        /// <summary>
+        /// Serial is now mapped to a factory, so this expectation of NotSupportedException does not
+        /// hold against CreateFactory as it stands.
+        /// </summary>
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        [ExpectedException(typeof(NotSupportedException))]
+        public void CreateSerialDeviceCommunicationPort()
+        {
+            _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Serial);
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        [ExpectedException(typeof(NotSupportedException))]
+        public void CreateUSBDeviceCommunicationPort()
+        {
+            _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Usb);
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void SendToEthernetDeviceCommunicationPortTest()
+        {
+            // Configure must run before Open, since Open uses the client that Configure creates.
+            var deviceCommunPort =
+                (EthernetDeviceCommunicationPort)
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
+                    GetDeviceCommunicationPort();
+            deviceCommunPort.Address = IPAddress;
+            deviceCommunPort.RemotePortNumber = 30313;
+            deviceCommunPort.Timeout = 1000;
+            deviceCommunPort.Configure();
+            deviceCommunPort.Open(false);
+            deviceCommunPort.SendMessage("TestMessage");
+        }
+
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void SendToReceiveFromEthernetDeviceCommunicationPortTest()
+        {
+            var deviceCommunPort =
+                (EthernetDeviceCommunicationPort)
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
+                    GetDeviceCommunicationPort();
+            deviceCommunPort.Address = IPAddress;
+            deviceCommunPort.RemotePortNumber = 30313;
+            deviceCommunPort.Timeout = 1000;
+            deviceCommunPort.Configure();
+            deviceCommunPort.Open(false);
+            deviceCommunPort.SendMessage("TestMessage");
+            // Passes only when a controller answers within the 1000 ms timeout; otherwise
+            // ReceiveMessage throws SocketException.
+            Assert.IsNotNull(deviceCommunPort.ReceiveMessage(false),
+                "No response");
+        }
+
+        /// <summary>
+        /// Expects no controller to answer, so the receive times out with a SocketException. It
+        /// fails if a controller responds.
+        /// </summary>
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        [ExpectedException(typeof(SocketException), "Controller connected!")]
+        public void SendToReceiveFromDisconnectedEthernetDeviceCommunicationPortTest()
+        {
+            var deviceCommunPort =
+                (EthernetDeviceCommunicationPort)
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
+                    GetDeviceCommunicationPort();
+            deviceCommunPort.Address = IPAddress;
+            deviceCommunPort.RemotePortNumber = 30313;
+            deviceCommunPort.Timeout = 1000;
+            deviceCommunPort.Configure();
+            deviceCommunPort.Open(false);
+            deviceCommunPort.SendMessage("TestMessage");
+            deviceCommunPort.ReceiveMessage(false);
+        }
+    }
+}
