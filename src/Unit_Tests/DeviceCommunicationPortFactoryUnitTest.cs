@@ -11,9 +11,11 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
     {
         private DeviceCommunicationPortManager _deviceCommunicationPortManager;
         /// <summary>
-        /// The network tests need a controller reachable at this address on UDP port 30313.
+        /// The network tests need a controller reachable at this address on UDP port 30313: the
+        /// setting CONTROLLER_ADDRESS, else 127.0.0.1, where stubs/controller.sh answers.
         /// </summary>
-        private const string IPAddress = "192.168.8.114";
+        private static readonly string IPAddress =
+            Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "127.0.0.1";
 
         #region Additional test attributes
 
@@ -47,16 +49,13 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
                     GetDeviceCommunicationPort().GetType(), typeof(EthernetDeviceCommunicationPort));
         }
 
-        /// <summary>
-        /// Serial is now mapped to a factory, so this expectation of NotSupportedException does not
-        /// hold against CreateFactory as it stands.
-        /// </summary>
         [TestMethod]
         [TestCategory("Talvedex.Device.CommunicationLayer")]
-        [ExpectedException(typeof(NotSupportedException))]
         public void CreateSerialDeviceCommunicationPort()
         {
-            _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Serial);
+            Assert.AreEqual(
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Serial).
+                    GetDeviceCommunicationPort().GetType(), typeof(SerialDeviceCommunicationPort));
         }
 
         [TestMethod]
@@ -77,10 +76,12 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
                 _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
                     GetDeviceCommunicationPort();
             deviceCommunPort.Address = IPAddress;
+            deviceCommunPort.PortType = EthernetDeviceCommunicationPort.PortAddressType.RemoteDevice;
             deviceCommunPort.RemotePortNumber = 30313;
             deviceCommunPort.Timeout = 1000;
             deviceCommunPort.Configure();
             deviceCommunPort.Open(false);
+            Assert.IsTrue(deviceCommunPort.IsOpen);
             deviceCommunPort.SendMessage("TestMessage");
         }
 
@@ -94,6 +95,7 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
                 _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
                     GetDeviceCommunicationPort();
             deviceCommunPort.Address = IPAddress;
+            deviceCommunPort.PortType = EthernetDeviceCommunicationPort.PortAddressType.RemoteDevice;
             deviceCommunPort.RemotePortNumber = 30313;
             deviceCommunPort.Timeout = 1000;
             deviceCommunPort.Configure();
@@ -119,7 +121,8 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
                 _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet).
                     GetDeviceCommunicationPort();
             deviceCommunPort.Address = IPAddress;
-            deviceCommunPort.RemotePortNumber = 30313;
+            deviceCommunPort.PortType = EthernetDeviceCommunicationPort.PortAddressType.RemoteDevice;
+            deviceCommunPort.RemotePortNumber = 30314;
             deviceCommunPort.Timeout = 1000;
             deviceCommunPort.Configure();
             deviceCommunPort.Open(false);
