@@ -53,7 +53,7 @@ namespace Talvedex.Device.CommunicationLayer
 
         /// <summary>
         /// With isLocal false, connect errors are only traced and IsOpen stays false. With isLocal
-        /// true, the socket binds to _localEP, bind errors are rethrown, and IsOpen is not set.
+        /// true, the socket binds to _localEP, bind errors are rethrown, and a bind sets IsOpen.
         /// </summary>
         public override void Open(bool isLocal = false)
         {
@@ -75,6 +75,8 @@ namespace Talvedex.Device.CommunicationLayer
                 try
                 {
                     _client.Client.Bind(_localEP);
+
+                    IsOpen = true;
                 }
                 catch (SocketException ex)
                 {
@@ -93,7 +95,6 @@ namespace Talvedex.Device.CommunicationLayer
             if (_client.Client != null)
                 if (PortType != PortAddressType.RemoteDevice)
                 {
-                    _client.Client.Shutdown(SocketShutdown.Both);
                     _client.Client.Close();
                 }
         }
@@ -120,9 +121,8 @@ namespace Talvedex.Device.CommunicationLayer
         }
 
         /// <summary>
-        /// Reads into an 8096-byte buffer and decodes the whole buffer. A short reply therefore
-        /// comes back padded with '\0' characters up to 8096, and a longer datagram fails with a
-        /// SocketException.
+        /// Reads into an 8096-byte buffer and decodes the bytes received. A longer datagram fails
+        /// with a SocketException.
         /// </summary>
         public override string ReceiveMessage(bool checkIfDataAvailable = false)
         {
@@ -138,15 +138,13 @@ namespace Talvedex.Device.CommunicationLayer
                     {
                         if (_client.Client.Available > 0)
                         {
-                            _client.Client.Receive(received);
-                            receiveData = Encoding.ASCII.GetString(received);
+                            receiveData = Encoding.ASCII.GetString(received, 0, _client.Client.Receive(received));
                             _lastResponse = receiveData;
                         }
                     }
                     else
                     {
-                        _client.Client.Receive(received);
-                        receiveData = Encoding.ASCII.GetString(received);
+                        receiveData = Encoding.ASCII.GetString(received, 0, _client.Client.Receive(received));
                         _lastResponse = receiveData;
                     }
                 }
@@ -186,6 +184,7 @@ namespace Talvedex.Device.CommunicationLayer
                     break;
 
                 case PortAddressType.Broadcast:
+                    _remoteEP = new IPEndPoint(IPAddress.Broadcast, RemotePortNumber);
                     _client = new UdpClient();
                     break;
 

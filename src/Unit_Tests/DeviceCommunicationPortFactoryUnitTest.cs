@@ -103,8 +103,38 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
             deviceCommunPort.SendMessage("TestMessage");
             // Passes only when a controller answers within the 1000 ms timeout; otherwise
             // ReceiveMessage throws SocketException.
-            Assert.IsNotNull(deviceCommunPort.ReceiveMessage(false),
+            Assert.AreEqual("TestMessage", deviceCommunPort.ReceiveMessage(false),
                 "No response");
+            Assert.IsNull(deviceCommunPort.ReceiveMessage(true));
+        }
+
+        /// <summary>
+        /// A LocalDevice port bound to 127.0.0.1 broadcasts on loopback only, where an Any port
+        /// listens; both then close without a throw.
+        /// </summary>
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void BroadcastFromLocalToAnyEthernetDeviceCommunicationPortTest()
+        {
+            var factory =
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Ethernet);
+            var listeningPort = (EthernetDeviceCommunicationPort)factory.GetDeviceCommunicationPort();
+            listeningPort.PortType = EthernetDeviceCommunicationPort.PortAddressType.Any;
+            listeningPort.RemotePortNumber = 30315;
+            listeningPort.Timeout = 1000;
+            listeningPort.Configure();
+            var localPort = (EthernetDeviceCommunicationPort)factory.GetDeviceCommunicationPort();
+            localPort.Address = "127.0.0.1";
+            localPort.LocalPortNumber = 30316;
+            localPort.RemotePortNumber = 30315;
+            localPort.Timeout = 1000;
+            localPort.Configure();
+            localPort.Open(true);
+            Assert.IsTrue(localPort.IsOpen);
+            localPort.SendMessage("TestMessage");
+            Assert.AreEqual("TestMessage", listeningPort.ReceiveMessage(false));
+            localPort.Close();
+            listeningPort.Close();
         }
 
         /// <summary>
