@@ -90,11 +90,8 @@ namespace Talvedex.Device.CommunicationLayer
                 {
                     try
                     {
-                        // IsOpen is set before Open is attempted, so after a failure that is only
-                        // traced, IsOpen stays true while the port is closed. Send and receive
-                        // then check the real port state.
-                        IsOpen = true;
                         _rs232SerialPort.Open();
+                        IsOpen = true;
                     }
                     catch (SystemException ex)
                     {

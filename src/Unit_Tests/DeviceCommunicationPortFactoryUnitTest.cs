@@ -16,6 +16,12 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
         /// </summary>
         private static readonly string IPAddress =
             Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "127.0.0.1";
+        /// <summary>
+        /// The serial test needs a controller on this port: the setting CONTROLLER_SERIAL_PORT,
+        /// else the line that stubs/controller.sh opens.
+        /// </summary>
+        private static readonly string SerialPortName =
+            Environment.GetEnvironmentVariable("CONTROLLER_SERIAL_PORT") ?? "/tmp/ttyController";
 
         #region Additional test attributes
 
@@ -64,6 +70,56 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
         public void CreateUSBDeviceCommunicationPort()
         {
             _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Usb);
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void CreateFactoryOutsideCommunicationMediumReturnsNull()
+        {
+            Assert.IsNull(_deviceCommunicationPortManager.CreateFactory((Enums.Enums.CommunicationMedium)4));
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void SendToReceiveFromEmulationDeviceCommunicationPortTest()
+        {
+            var deviceCommunPort = _deviceCommunicationPortManager.CreateDeviceCommunicationPort(
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Emulation));
+            deviceCommunPort.Open();
+            Assert.IsTrue(deviceCommunPort.IsOpen);
+            deviceCommunPort.SendMessage("TestMessage");
+            Assert.AreEqual(">", deviceCommunPort.ReceiveMessage());
+            deviceCommunPort.Close();
+            Assert.IsFalse(deviceCommunPort.IsOpen);
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void SendToReceiveFromSerialDeviceCommunicationPortTest()
+        {
+            var deviceCommunPort = _deviceCommunicationPortManager.CreateDeviceCommunicationPort(
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Serial));
+            deviceCommunPort.Address = SerialPortName;
+            deviceCommunPort.Timeout = 1000;
+            deviceCommunPort.Open();
+            Assert.IsTrue(deviceCommunPort.IsOpen);
+            deviceCommunPort.SendMessage("TestMessage");
+            Assert.AreEqual("TestMessage\n", deviceCommunPort.ReceiveMessage());
+            Assert.AreEqual("", deviceCommunPort.ReceiveMessage(true));
+            Assert.ThrowsExactly<SocketException>(() => deviceCommunPort.ReceiveMessage(false));
+            deviceCommunPort.Close();
+            Assert.IsFalse(deviceCommunPort.IsOpen);
+        }
+
+        [TestMethod]
+        [TestCategory("Talvedex.Device.CommunicationLayer")]
+        public void OpenMissingSerialDeviceCommunicationPortTest()
+        {
+            var deviceCommunPort = _deviceCommunicationPortManager.CreateDeviceCommunicationPort(
+                _deviceCommunicationPortManager.CreateFactory(Enums.Enums.CommunicationMedium.Serial));
+            deviceCommunPort.Address = "/tmp/noSuchSerialPort";
+            deviceCommunPort.Open();
+            Assert.IsFalse(deviceCommunPort.IsOpen);
         }
 
         [TestMethod]
