@@ -95,6 +95,8 @@ namespace Talvedex.Device.CommunicationLayer
             if (_client.Client != null)
                 if (PortType != PortAddressType.RemoteDevice)
                 {
+                    if (_client.Client.Connected)
+                        _client.Client.Shutdown(SocketShutdown.Both);
                     _client.Client.Close();
                 }
         }
@@ -186,6 +188,7 @@ namespace Talvedex.Device.CommunicationLayer
                 case PortAddressType.Broadcast:
                     _remoteEP = new IPEndPoint(IPAddress.Broadcast, RemotePortNumber);
                     _client = new UdpClient();
+                    _client.EnableBroadcast = true;
                     break;
 
                 case PortAddressType.Any:

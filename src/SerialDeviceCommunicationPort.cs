@@ -161,9 +161,11 @@ namespace Talvedex.Device.CommunicationLayer
 
                 try
                 {
-                    _lastResponse = _rs232SerialPort.ReadExisting();
-                    // An empty read counts as a disconnect in blocking mode. In polling mode it
-                    // returns the empty string.
+                    // Blocking mode waits up to ReadTimeout for the first character, and a timeout
+                    // is rethrown as a SocketException. Polling mode may return the empty string.
+                    _lastResponse = checkIfDataAvailable
+                        ? _rs232SerialPort.ReadExisting()
+                        : (char)_rs232SerialPort.ReadChar() + _rs232SerialPort.ReadExisting();
                     if (string.IsNullOrEmpty(_lastResponse) &&
                         !checkIfDataAvailable)
                         throw new SystemException(string.Format("{0} port has been disconnected at the device side!",

@@ -105,6 +105,8 @@ namespace Talvedex.Device.CommunicationLayer.Unit_Tests
             Assert.IsTrue(deviceCommunPort.IsOpen);
             deviceCommunPort.SendMessage("TestMessage");
             Assert.AreEqual("TestMessage\n", deviceCommunPort.ReceiveMessage());
+            deviceCommunPort.SendMessage("TestMessage", 0);
+            Assert.AreEqual("TestMessage\n", deviceCommunPort.ReceiveMessage());
             Assert.AreEqual("", deviceCommunPort.ReceiveMessage(true));
             Assert.ThrowsExactly<SocketException>(() => deviceCommunPort.ReceiveMessage(false));
             deviceCommunPort.Close();
